@@ -9,7 +9,10 @@ using UnityEngine;
 /// </summary>
 public class AuthService
 {
-    private const string BaseUrl = "https://login.example";
+    private const string DefaultBaseUrl = "https://login.example";
+    private static string BaseUrl => string.IsNullOrEmpty(ConfigLoader.Loaded?.authBaseUrl)
+        ? DefaultBaseUrl
+        : ConfigLoader.Loaded.authBaseUrl;
 	private const string Token = "arena_token";
     private readonly HttpClient _http = new();
 

@@ -228,7 +228,7 @@ public class Bootstrap : MonoBehaviour
             SetStatus("Logging in...");
             try
             {
-                token = await _authService.LoginAsync(arenaName: "arena");
+                token = await _authService.LoginAsync(clientId: "arena");
                 Debug.Log("Login successful.");
                 SetStatus("Login successful!");
             }

@@ -7,6 +7,8 @@ using UnityEngine;
 public class Config
 {
     public string appIdFusion;
+    public string authBaseUrl;
+    public string tokenSecret;
 }
 
 public static class ConfigLoader

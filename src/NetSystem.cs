@@ -129,7 +129,18 @@ public class NetSystem : MonoBehaviour, INetworkRunnerCallbacks, IPublicFacingIn
     #region INetworkRunnerCallbacks Interface
     void INetworkRunnerCallbacks.OnObjectExitAOI(NetworkRunner runner, NetworkObject obj, PlayerRef player) {}
     void INetworkRunnerCallbacks.OnObjectEnterAOI(NetworkRunner runner, NetworkObject obj, PlayerRef player) {}
-    void INetworkRunnerCallbacks.OnPlayerJoined(NetworkRunner runner, PlayerRef player) {}
+    void INetworkRunnerCallbacks.OnPlayerJoined(NetworkRunner runner, PlayerRef player)
+    {
+        // Only a connection token that the server's secret validates marks the player as
+        // authenticated; guests and bad tokens record nothing.
+        byte[] token = runner.GetPlayerConnectionToken(player);
+        if (token != null && ConfigLoader.Loaded != null
+            && MiniTokenValidator.Validate(System.Text.Encoding.UTF8.GetString(token), ConfigLoader.Loaded.tokenSecret, out string userId))
+        {
+            _authenticatedPlayers[player] = true;
+            _playerUserIds[player] = userId;
+        }
+    }
 
     void INetworkRunnerCallbacks.OnPlayerLeft(NetworkRunner runner, PlayerRef player)
     {

@@ -138,6 +138,7 @@ public class Player : NetworkBehaviour
 
 	public void InitializePlayerData(string userId)
 	{
+		RPC_RequestUsernameSetup();
 	}
 	
 	[Rpc(RpcSources.StateAuthority, RpcTargets.InputAuthority)]
@@ -168,7 +169,19 @@ public class Player : NetworkBehaviour
 	{
 		if (HasStateAuthority)
 		{
-			
+			string trimmed = username?.Trim();
+			if (string.IsNullOrWhiteSpace(trimmed))
+			{
+				RPC_UsernameSubmissionResult(false, "Username cannot be empty.");
+				return;
+			}
+			if (trimmed.Length > 16)
+			{
+				RPC_UsernameSubmissionResult(false, "Username must be 16 characters or fewer.");
+				return;
+			}
+			_pendingUsername = trimmed;
+			_sendUsernameSuccess = true;
 		}
 	}
 	

@@ -1,0 +1,8 @@
+public enum EnemyStateType
+{
+    Idle,
+    Patrol,
+    Chase,
+    Attack,
+    Flee
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks the network system's public-facing components (NetSystem, NetPlayers, NetInputManager).
+/// </summary>
+public interface IPublicFacingInterface
+{
+}
