@@ -32,7 +32,9 @@ public class ButtonAnimation : MonoBehaviour, IPointerEnterHandler, IPointerExit
     protected bool isFadingOut = false;
     protected bool isFadingIn = false;
 
-    protected void Start()
+    // Awake, not Start: a button first shown by SetActive gets OnEnable (and FadeInPrep) before
+    // Start, which would otherwise scale it from a zero initialScale.
+    protected void Awake()
     {
         initialScale = rectTransform.localScale;
         targetScale = initialScale;

@@ -9,6 +9,7 @@ public class EnemyChaseState : EnemyStateBase
     public override void Enter()
     {
         _targetPlayer = enemy.FindNearestPlayer();
+        entity.SetSprintHeld(true);
         entity.SetSprintEnabled(true);
     }
 
@@ -59,6 +60,7 @@ public class EnemyChaseState : EnemyStateBase
 
     public override void Exit()
     {
+        entity.SetSprintHeld(false);
         entity.SetSprintEnabled(false);
         entity.SetMovementDirection(Vector2.zero);
     }

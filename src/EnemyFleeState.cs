@@ -33,6 +33,7 @@ public class EnemyFleeState : EnemyStateBase
         _fleeTarget = enemy.GetLastPatrolPosition();
         _hasReachedTarget = false;
 
+        entity.SetSprintHeld(true);
         entity.SetSprintEnabled(true);
         entity.SetMoving(true);
     }
@@ -44,8 +45,9 @@ public class EnemyFleeState : EnemyStateBase
         if (Vector2.Distance(enemy.transform.position, _fleeTarget) <= ARRIVAL_THRESHOLD && !_hasReachedTarget)
         {
             _hasReachedTarget = true;
+            entity.SetSprintHeld(false);
             entity.SetSprintEnabled(false);
-            entity.SetMoving(false);
+            entity.Move(Vector2.zero);
             entity.SetMovementDirection(Vector2.zero);
         }
 
@@ -95,6 +97,7 @@ public class EnemyFleeState : EnemyStateBase
         stats.staminaRegeneration = _originalStaminaRegen;
         entity.NetworkedStats = stats;
 
+        entity.SetSprintHeld(false);
         entity.SetSprintEnabled(false);
         entity.SetMovementDirection(Vector2.zero);
     }

@@ -17,7 +17,8 @@ public class EnemyIdleState : EnemyStateBase
         // in step.
         _idleDuration = Random.Range(1f, 3f);
         _idleTimer = 0f;
-        entity.SetMoving(false);
+        // Move(zero) also stops the body, which otherwise keeps the last patrol velocity.
+        entity.Move(Vector2.zero);
         entity.SetMovementDirection(Vector2.zero);
     }
 
