@@ -100,7 +100,7 @@ static class Program
     /// then the camera, the entities and the weapons on the ground.</summary>
     static string Screen()
     {
-        var screen = new StringBuilder();
+        var screen = new StringBuilder("--- screen\n");
         var roots = Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).Where(t => t.parent == null);
         foreach (var root in roots) Describe(root, screen);
 
@@ -121,6 +121,7 @@ static class Program
             screen.Append($"entity {(player != null ? player.Username : entity.name)} at {Position(entity.transform.position)}");
             screen.Append($" weapon {entity.NetworkedEquipment.weaponID} health {stats.healthCurrent:F1}/{stats.healthMax:F0} stamina {stats.staminaCurrent:F1}/{stats.staminaMax:F0}");
             screen.Append($" look {Position(state.lookDirection)}");
+            if (entity.GetComponentInChildren<EntityFace>() is { } face) screen.Append($" face {Position(face.transform.localPosition)}");
             if (enemy != null && enemy.StateMachine != null) screen.Append($" state {enemy.StateMachine.GetCurrentStateType()}");
             screen.AppendLine($" [{string.Join(' ', flags)}]");
         }
