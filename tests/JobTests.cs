@@ -157,7 +157,7 @@ public class JobTests
     [Fact]
     public void HealthAndStaminaRegenerate()
     {
-        var screens = Play.Screens(Play.Run(Fallback + "; join; point 1500 540; wait 0.2; hold Attack; wait 0.05; show; wait 1; show; wait 2; show"));
+        var screens = Play.Screens(Play.Run("seed 3;" + Fallback + "; join; point 1500 540; wait 0.2; hold Attack; wait 0.05; show; wait 1; show; wait 2; show"));
         Assert.Equal(80f, Play.Health(screens[0], "Guest_2"), 0.5f);
         Assert.Equal(90f, Play.Stamina(screens[0], "Guest_1"), 0.5f);
         Assert.Equal(82f, Play.Health(screens[1], "Guest_2"), 0.5f);
