@@ -110,6 +110,7 @@ public class JobTests
     {
         var screens = Play.Screens(Play.Run(Fallback + "; move -1 0; wait 1; show; hold Sprint; wait 1; show; release Sprint; move 0 0; point 1500 540; wait 0.2; show"));
         Assert.Equal(-4f, Play.X(screens[0], "Guest_1"), 0.2f);
+        Assert.Equal(Play.X(screens[0], "Guest_1"), Play.CameraX(screens[0]), 0.01f);
         Assert.Contains("sprinting", Play.Entity(screens[1], "Guest_1"));
         Assert.Equal(-12f, Play.X(screens[1], "Guest_1"), 0.3f);
         Assert.Equal(80f, Play.Stamina(screens[1], "Guest_1"), 1f);

@@ -28,7 +28,6 @@ namespace Fusion
     {
         public bool Ok { get; internal set; }
         public ShutdownReason ShutdownReason { get; internal set; }
-        public string ErrorMessage { get; internal set; }
     }
 
     public interface INetworkSceneManager
@@ -127,7 +126,7 @@ namespace Fusion
         private static StartGameResult Refused(ShutdownReason reason, string message)
         {
             Debug.LogWarning($"Fusion: {message}");
-            return new StartGameResult { Ok = false, ShutdownReason = reason, ErrorMessage = message };
+            return new StartGameResult { Ok = false, ShutdownReason = reason };
         }
 
         public void AddCallbacks(params INetworkRunnerCallbacks[] callbacks)

@@ -1,7 +1,6 @@
 // Stand-in for Photon Fusion's value types, attributes and interfaces. There is no weaver:
 // [Networked] properties stay plain properties and [Rpc] methods run where they are called.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -10,8 +9,8 @@ namespace Fusion
     public enum GameMode { Single, Shared, Server, Host, Client, AutoHostOrClient }
     public enum ShutdownReason { Ok, Error, GameNotFound, InvalidAuthentication }
 
-    [Flags] public enum RpcSources { StateAuthority = 1, InputAuthority = 2, Proxies = 4, All = 7 }
-    [Flags] public enum RpcTargets { StateAuthority = 1, InputAuthority = 2, Proxies = 4, All = 7 }
+    [Flags] public enum RpcSources { StateAuthority = 1, InputAuthority = 2, All = 7 }
+    [Flags] public enum RpcTargets { StateAuthority = 1, InputAuthority = 2, All = 7 }
 
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class RpcAttribute : Attribute { public RpcAttribute(RpcSources sources, RpcTargets targets) { } }
@@ -45,7 +44,6 @@ namespace Fusion
         public override int GetHashCode() => _id;
         public static bool operator ==(PlayerRef a, PlayerRef b) => a._id == b._id;
         public static bool operator !=(PlayerRef a, PlayerRef b) => a._id != b._id;
-        public override string ToString() => $"[Player:{_id}]";
     }
 
     public readonly struct SceneRef
@@ -100,7 +98,6 @@ namespace Fusion
 
         public static implicit operator bool(NetworkBool value) => value._value != 0;
         public static implicit operator NetworkBool(bool value) => new() { _value = value ? 1 : 0 };
-        public override string ToString() => ((bool)this).ToString();
     }
 
     public struct NetworkButtons
@@ -131,7 +128,7 @@ namespace Fusion
 
     /// <summary>A networked dictionary declared "=> default": the weaver's storage is one per
     /// type for the running runner, emptied when it shuts down.</summary>
-    public struct NetworkDictionary<TKey, TValue> : IEnumerable<KeyValuePair<TKey, TValue>>
+    public struct NetworkDictionary<TKey, TValue>
     {
         private static readonly Dictionary<TKey, TValue> _store = NetworkRunner.TrackCollection(new Dictionary<TKey, TValue>());
 
@@ -141,8 +138,6 @@ namespace Fusion
         public bool ContainsKey(TKey key) => _store.ContainsKey(key);
         public bool TryGet(TKey key, out TValue value) => _store.TryGetValue(key, out value);
         public void Set(TKey key, TValue value) => _store[key] = value;
-        public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator() => _store.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public static class NetworkRunnerCallbackArgs

@@ -162,7 +162,6 @@ namespace UnityEngine
     public struct Bounds
     {
         public Vector3 min, max;
-        public Vector3 center => (min + max) / 2f;
     }
 
     public static class Mathf

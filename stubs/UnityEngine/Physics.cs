@@ -105,7 +105,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public const int ScreenWidth = 1920, ScreenHeight = 1080;
-        public bool orthographic = true;
         public float orthographicSize = 5f;
 
         public static Camera main => Object.FindObjectsByType<Camera>(FindObjectsSortMode.None).FirstOrDefault(c => c.enabled && c.gameObject.tag == "MainCamera");
