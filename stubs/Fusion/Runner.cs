@@ -237,9 +237,16 @@ namespace Fusion
         private List<T> Behaviours<T>() =>
             _simulation.Concat(_objects.SelectMany(o => o.GetComponents<NetworkBehaviour>())).OfType<T>().ToList();
 
-        private IEnumerable<SimulationBehaviour> Simulated() =>
-            _simulation.Concat(_objects.ToList().SelectMany(o => o.GetComponents<NetworkBehaviour>()))
-                .Where(b => b && b.enabled && b.gameObject.activeInHierarchy && (b is not NetworkBehaviour nb || nb.Object.IsValid));
+        /// <summary>Each active simulation behaviour; one despawned meanwhile is skipped.</summary>
+        private void ForEachSimulated(Action<SimulationBehaviour> step)
+        {
+            var behaviours = _simulation.Concat(_objects.SelectMany(o => o.GetComponents<NetworkBehaviour>()))
+                .Where(b => b && b.enabled && b.gameObject.activeInHierarchy).ToList();
+            foreach (var behaviour in behaviours)
+            {
+                if (behaviour is not NetworkBehaviour nb || nb.Object.IsValid) step(behaviour);
+            }
+        }
 
         /// <summary>One tick a frame: BeforeUpdate, input, FixedUpdateNetwork, the physics step, Render.</summary>
         private void Update()
@@ -253,15 +260,9 @@ namespace Fusion
                 _localInput = new NetworkInput();
                 _callbacks.ToList().ForEach(c => c.OnInput(this, _localInput));
             }
-            foreach (var behaviour in Simulated().ToList())
-            {
-                if (behaviour is not NetworkBehaviour nb || nb.Object.IsValid) behaviour.FixedUpdateNetwork();
-            }
+            ForEachSimulated(b => b.FixedUpdateNetwork());
             Physics2D.Simulate(DeltaTime);
-            foreach (var behaviour in Simulated().ToList())
-            {
-                if (behaviour is not NetworkBehaviour nb || nb.Object.IsValid) behaviour.Render();
-            }
+            ForEachSimulated(b => b.Render());
         }
     }
 }
