@@ -224,6 +224,8 @@ public class JobTests
         Assert.Contains("player 2 joined", output);
         Assert.DoesNotContain("authenticated", Play.Entity(screens[0], "Guest_2"));
         Assert.Contains("authenticated", Play.Entity(screens[0], "Guest_3"));
+        Assert.Contains("ChatButton [button]", screens[0]);
+        Assert.DoesNotContain("UsernameInput", screens[0]);
         Assert.Contains("Player 3 (bob) left the game.", output);
         Assert.Empty(Play.Entity(screens[1], "Guest_3"));
     }

@@ -1,5 +1,7 @@
-// Stand-in for Photon Fusion's value types, attributes and interfaces. There is no weaver:
-// [Networked] properties stay plain properties and [Rpc] methods run where they are called.
+// Stand-in for Photon Fusion's value types, attributes and interfaces. [Networked] properties stay
+// plain properties and [Rpc] methods run where they are called, except that the weaver (Weaver/, run
+// on Game's assembly as it builds) makes one whose targets are exactly RpcTargets.InputAuthority
+// return at once on a peer without input authority over its object.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
