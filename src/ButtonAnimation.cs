@@ -138,6 +138,10 @@ public class ButtonAnimation : MonoBehaviour, IPointerEnterHandler, IPointerExit
                 isFadingIn = false;
             }
         }
+        else
+        {
+            isFadingIn = false;
+        }
     }
 
     public void FadeOut(float fadeDuration = 1f)
@@ -162,6 +166,10 @@ public class ButtonAnimation : MonoBehaviour, IPointerEnterHandler, IPointerExit
             {
                 isFadingOut = false;
             }
+        }
+        else
+        {
+            isFadingOut = false;
         }
     }
 }

@@ -65,19 +65,21 @@ public class ChatHandler : NetworkBehaviour
         if (string.IsNullOrWhiteSpace(message)) 
             return;
 
-        var username = NetPlayers.Instance.GetPlayerUsername();
         message = message.Length > _maxMessageLength ? message.Substring(0, _maxMessageLength) : message;
-        RPC_SendChatMessage(username, message);
+        RPC_SendChatMessage(message);
     }
 
     [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
-    private void RPC_SendChatMessage(string username, string message)
+    private void RPC_SendChatMessage(string message, RpcInfo info = default)
     {
         message = message.Trim();
         if (string.IsNullOrWhiteSpace(message)) 
             return;
             
         message = message.Length > _maxMessageLength ? message.Substring(0, _maxMessageLength) : message;
+        // The sender's name is looked up by the authority from the player who sent the RPC.
+        Player sender = NetPlayers.Instance.GetPlayerEntity(info.Source);
+        string username = sender != null ? sender.Username : "Unknown";
         string formattedMessage = $"[{username}]:  {message}";
         
         Debug.Log($"[CHAT] {formattedMessage}");

@@ -150,9 +150,9 @@ public class EntityCombat : MonoBehaviour
         }
 
         int remainingTicks = _entity.NetworkedState.knockbackEndTick - (int)_entity.Runner.Tick;
-        // This simplifies to remainingTicks, so t is 1 while knockback lasts and the velocity is
-        // not faded out.
-        int totalTicks = _entity.NetworkedState.knockbackEndTick - (_entity.NetworkedState.knockbackEndTick - remainingTicks);
+        // The whole knockback's ticks, from its force as Knockback computed them, so the velocity
+        // fades out as t goes from 1 to 0.
+        int totalTicks = Mathf.RoundToInt(Mathf.Clamp(_entity.NetworkedState.knockbackVelocity.magnitude * 0.05f, 0f, 1f) / _entity.Runner.DeltaTime);
         
         if (totalTicks > 0)
         {

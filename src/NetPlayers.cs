@@ -12,9 +12,9 @@ public class NetPlayers : NetworkBehaviour, IPlayerJoined, IPublicFacingInterfac
 
     [SerializeField] private NetworkPrefabRef _playerPrefab;
     /// <summary>
-    /// The capacity caps the mapping at four players.
+    /// The capacity matches the session's player count (NetSystem's 100 players).
     /// </summary>
-    [Networked, Capacity(4)]
+    [Networked, Capacity(100)]
     private NetworkDictionary<PlayerRef, Player> Players => default;
 
     private void Awake()

@@ -12,13 +12,10 @@ public class SettingsHandler : MonoBehaviour
     
     private SettingsManager _settingsManager;
 
-    private void Awake()
-    {
-        _settingsManager = SettingsManager.Instance;
-    }
-
     private void Start()
     {
+        // Read in Start: every Awake, SettingsManager's included, has run by then.
+        _settingsManager = SettingsManager.Instance;
         _smoothCameraFollowToggle.isOn = IsSmoothCameraFollow();
         _entityDisplayAlwaysOnToggle.isOn = IsEntityDisplayAlwaysOn();
         

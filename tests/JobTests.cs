@@ -219,15 +219,17 @@ public class JobTests
     public void OtherPlayersJoinAuthenticatedByTheirTokenAndLeave()
     {
         string token = Play.Token("bob", DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 600);
-        var output = Play.Run(Fallback + $"; join; join {token}; wait 0.1; show; leave 3; wait 0.1; show");
+        var output = Play.Run(Fallback + $"; join; join {token}; join; join; wait 0.1; show; leave 3; leave 5; wait 0.1; show");
         var screens = Play.Screens(output);
         Assert.Contains("player 2 joined", output);
         Assert.DoesNotContain("authenticated", Play.Entity(screens[0], "Guest_2"));
         Assert.Contains("authenticated", Play.Entity(screens[0], "Guest_3"));
+        Assert.NotEmpty(Play.Entity(screens[0], "Guest_5"));
         Assert.Contains("ChatButton [button]", screens[0]);
         Assert.DoesNotContain("UsernameInput", screens[0]);
         Assert.Contains("Player 3 (bob) left the game.", output);
         Assert.Empty(Play.Entity(screens[1], "Guest_3"));
+        Assert.Empty(Play.Entity(screens[1], "Guest_5"));
     }
 
     [Fact]

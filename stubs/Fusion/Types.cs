@@ -1,9 +1,11 @@
 // Stand-in for Photon Fusion's value types, attributes and interfaces. [Networked] properties stay
 // plain properties and [Rpc] methods run where they are called, except that the weaver (Weaver/, run
 // on Game's assembly as it builds) makes one whose targets are exactly RpcTargets.InputAuthority
-// return at once on a peer without input authority over its object.
+// return at once on a peer without input authority over its object, and fills an RpcInfo parameter.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 namespace Fusion
@@ -18,7 +20,7 @@ namespace Fusion
     public sealed class RpcAttribute : Attribute { public RpcAttribute(RpcSources sources, RpcTargets targets) { } }
 
     [AttributeUsage(AttributeTargets.Property)] public sealed class NetworkedAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Property)] public sealed class CapacityAttribute : Attribute { public CapacityAttribute(int length) { } }
+    [AttributeUsage(AttributeTargets.Property)] public sealed class CapacityAttribute : Attribute { public CapacityAttribute(int length) => Length = length; public int Length { get; } }
     [AttributeUsage(AttributeTargets.Struct)] public sealed class NetworkStructWeavedAttribute : Attribute { public NetworkStructWeavedAttribute(int wordCount) { } }
 
     public interface INetworkStruct { }
@@ -27,7 +29,13 @@ namespace Fusion
     public interface IPlayerLeft { void PlayerLeft(PlayerRef player); }
     public interface IBeforeUpdate { void BeforeUpdate(); }
 
-    public struct RpcInfo { }
+    /// <summary>Who sent an RPC; the weaver fills it in, and every RPC here is sent by the local player.</summary>
+    public struct RpcInfo
+    {
+        public PlayerRef Source { get; private set; }
+
+        public static RpcInfo FromLocal(NetworkRunner runner) => new() { Source = runner.LocalPlayer };
+    }
     public struct SimulationMessagePtr { }
     public class SessionInfo { }
     public class HostMigrationToken { }
@@ -129,13 +137,26 @@ namespace Fusion
     }
 
     /// <summary>A networked dictionary declared "=> default": the weaver's storage is one per
-    /// type for the running runner, emptied when it shuts down.</summary>
+    /// type for the running runner, emptied when it shuts down, and holds at most the [Capacity]
+    /// of the property that declares it.</summary>
     public struct NetworkDictionary<TKey, TValue>
     {
         private static readonly Dictionary<TKey, TValue> _store = NetworkRunner.TrackCollection(new Dictionary<TKey, TValue>());
+        private static readonly int _capacity = AppDomain.CurrentDomain.GetAssemblies()
+            .Where(assembly => assembly.GetReferencedAssemblies().Any(name => name.Name == "Fusion"))
+            .SelectMany(assembly => assembly.GetTypes())
+            .SelectMany(type => type.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            .Where(property => property.PropertyType == typeof(NetworkDictionary<TKey, TValue>))
+            .Select(property => property.GetCustomAttribute<CapacityAttribute>()?.Length)
+            .FirstOrDefault() ?? int.MaxValue;
 
         public int Count => _store.Count;
-        public void Add(TKey key, TValue value) => _store.Add(key, value);
+        public bool Add(TKey key, TValue value)
+        {
+            if (_store.Count >= _capacity) return false;
+            _store.Add(key, value);
+            return true;
+        }
         public bool Remove(TKey key) => _store.Remove(key);
         public bool ContainsKey(TKey key) => _store.ContainsKey(key);
         public bool TryGet(TKey key, out TValue value) => _store.TryGetValue(key, out value);
