@@ -78,8 +78,7 @@ public class ChatHandler : NetworkBehaviour
             
         message = message.Length > _maxMessageLength ? message.Substring(0, _maxMessageLength) : message;
         // The sender's name is looked up by the authority from the player who sent the RPC.
-        Player sender = NetPlayers.Instance.GetPlayerEntity(info.Source);
-        string username = sender != null ? sender.Username : "Unknown";
+        string username = NetPlayers.Instance.GetPlayerUsername(info.Source);
         string formattedMessage = $"[{username}]:  {message}";
         
         Debug.Log($"[CHAT] {formattedMessage}");

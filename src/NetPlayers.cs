@@ -115,16 +115,14 @@ public class NetPlayers : NetworkBehaviour, IPlayerJoined, IPublicFacingInterfac
         }
     }
 
-    // Get the local player's name.
-    public string GetPlayerUsername()
+    // Get a player's name.
+    public string GetPlayerUsername(PlayerRef player)
     {
         // Verify whether the runner is active.
         if (Runner == null || !Runner.IsRunning)
             return "Unknown"; // Fallback when the runner is unavailable
 
-        PlayerRef localPlayer = Runner.LocalPlayer;
-
-        if (Players.TryGet(localPlayer, out Player playerEntity))
+        if (Players.TryGet(player, out Player playerEntity))
         {
             return playerEntity.Username;
         }
